@@ -33,5 +33,7 @@ namespace MelreLio.Logging
         ESB = 0x200,
         [LogLevelAttr(Label = "LargeLog", Value = 1024)]
         LARGELOG = 0x400,
+        [LogLevelAttr(Label = "Verbose", Value = 2048)]
+        VERBOSE = 0x800,
     }
 }

@@ -23,4 +23,12 @@ namespace MelreLio.Logging
             return (mask & Value) != 0;
         }
     }
+
+    public static class LogLevelExtension
+    {
+        public static LogLevelAttr GetAttr(this LogLevel value)
+        {
+            return (LogLevelAttr)EnumExtension.GetAttr(value);
+        }
+    }
 }

@@ -7,8 +7,6 @@ using MelreLio.ESB;
 
 namespace MelreLio.Subscribers
 {
-    public delegate void OnConnectedDelegate(bool initial = false);
-    public delegate void OnDisconnectedDelegate(bool initial = false);
 
     /// <summary>
     /// Base for typed subscribers; the self-referencing constraint lets the static Get helpers

@@ -109,4 +109,12 @@ namespace MelreLio.Time
             return CounterMode.Stopped;
         }
     }
+
+    public static class CounterModeExtension
+    {
+        public static CounterModeAttr GetAttr(this CounterMode value)
+        {
+            return (CounterModeAttr)EnumExtension.GetAttr(value);
+        }
+    }
 }

@@ -17,4 +17,12 @@ namespace MelreLio.Time
         public int UsPerFrame { get; set; }
         public string FrameSeparator { get; set; }
     }
+
+    public static class FrameRateExtension
+    {
+        public static FrameRateAttr GetAttr(this FrameRate value)
+        {
+            return (FrameRateAttr)EnumExtension.GetAttr(value);
+        }
+    }
 }

@@ -1,0 +1,37 @@
+using MelreLio.MediaInformation;
+using MelreLio.Time;
+using Xunit;
+
+namespace MelreLio.Tests
+{
+    public class MediaTests
+    {
+        [Fact]
+        public void ReadsTechMetadataOfAFileAndRoundTripsItThroughJson()
+        {
+            TechMetadata meta = new MediaMetadata().getTechMetadata("Data/tc.mov");
+
+            Assert.NotNull(meta);
+            foreach (TechMetadata m in new[] { meta, new TechMetadata(meta.ToJson()) })
+            {
+                Assert.Equal(FrameRate.NDF25, m.FrameRate);
+                Assert.Equal("00:00:00:10", m.Duration.ToString());
+                Assert.Equal("10:00:00:00", m.InCode.ToString());
+                Assert.Equal(160, m.VideoTrack.Width);
+                Assert.Equal(120, m.VideoTrack.Height);
+                Assert.Equal("4:3", m.VideoTrack.Aspect);
+                Assert.Equal("Progressive", m.VideoTrack.ScanType);
+                Assert.Single(m.AudioTracks);
+                Assert.Equal(48000, m.AudioTracks[0].SampleRate);
+                Assert.Equal(16, m.AudioTracks[0].Bits);
+                Assert.Equal(2, m.AudioTracks[0].Channels);
+            }
+        }
+
+        [Fact]
+        public void AMissingFileGivesNull()
+        {
+            Assert.Null(new MediaMetadata().getTechMetadata("Data/missing.mov"));
+        }
+    }
+}
