@@ -83,26 +83,26 @@ namespace MelreLio.ESB
         }
 
         /// <summary>
-        /// These build ControlReply messages with a fresh sequence number, not the incoming one.
+        /// These build Control request messages with a fresh sequence number, not the incoming one.
         /// </summary>
         public static EsbMessage MakeControlMessage(string from, string messageName, JsonObject parameters)
         {
-            return new EsbMessage(from, MessageType.ControlReply, System.DateTime.Now, GetNextSeq(), messageName, parameters);
+            return new EsbMessage(from, MessageType.Control, System.DateTime.Now, GetNextSeq(), messageName, parameters);
         }
 
         public static EsbMessage MakeControlMessage(string from, string messageName, object parameters)
         {
-            return new EsbMessage(from, MessageType.ControlReply, System.DateTime.Now, GetNextSeq(), messageName, parameters);
+            return new EsbMessage(from, MessageType.Control, System.DateTime.Now, GetNextSeq(), messageName, parameters);
         }
 
         public static EsbMessage MakeControlMessage(string from, string messageName, JObject parameters)
         {
-            return new EsbMessage(from, MessageType.ControlReply, System.DateTime.Now, GetNextSeq(), messageName, parameters);
+            return new EsbMessage(from, MessageType.Control, System.DateTime.Now, GetNextSeq(), messageName, parameters);
         }
 
         public static EsbMessage MakeControlMessage(string from, string messageName)
         {
-            return new EsbMessage(from, MessageType.ControlReply, System.DateTime.Now, GetNextSeq(), messageName, new JsonObject());
+            return new EsbMessage(from, MessageType.Control, System.DateTime.Now, GetNextSeq(), messageName, new JsonObject());
         }
 
         /// <summary>
@@ -277,9 +277,6 @@ namespace MelreLio.ESB
             return ret;
         }
 
-        /// <summary>
-        /// Uses the parameters field directly and does not convert parametersObject.
-        /// </summary>
         public JsonObject GetAsJson()
         {
             JsonObject ret = new JsonObject();
@@ -288,7 +285,7 @@ namespace MelreLio.ESB
             ret.AddString("timestamp", TimeFunctions.GetAsIso(timestamp));
             ret.AddLong("sequenceNumber", sequenceNumber);
             ret.AddString("messageName", messageName);
-            ret.AddObject("params", parameters);
+            ret.AddObject("params", GetParams());
             return ret;
         }
 
@@ -355,7 +352,7 @@ namespace MelreLio.ESB
                 + " messageType=" + ((MessageTypeAttr)EnumExtension.GetAttr(messageType)).Label
                 + " sequence=" + sequenceNumber.ToString()
                 + " messageName=" + messageName
-                + " params=" + parameters.ToString();
+                + " params=" + GetParams().ToString();
         }
     }
 }

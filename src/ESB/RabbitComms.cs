@@ -142,8 +142,7 @@ namespace MelreLio.ESB
         }
 
         /// <summary>
-        /// Disconnects first so no consumer keeps feeding a queue that is being torn down. The
-        /// subscriber status queue is not tidied here.
+        /// Disconnects first so no consumer keeps feeding a queue that is being torn down.
         /// </summary>
         public void TidyUp()
         {
@@ -162,6 +161,11 @@ namespace MelreLio.ESB
             if (proStatusMessages != null)
             {
                 proStatusMessages.TidyUp();
+            }
+
+            if (subStatusMessages != null)
+            {
+                subStatusMessages.TidyUp();
             }
 
             directoryUpdateMessageQueue.TidyUp();
@@ -361,13 +365,17 @@ namespace MelreLio.ESB
             var parameters = new JsonObject();
             parameters.AddString("configName", configName);
 
-            EsbMessage toSend = EsbMessage.MakeSystemMessage(configName, "getConfiguration", parameters);
+            // The system channel's queues are named after one id: the subscriber's where there is
+            // one, else the config name, which a provider gives as its own id.
+            string id = HasSubscriberId() ? subscriberId : configName;
+
+            EsbMessage toSend = EsbMessage.MakeSystemMessage(id, "getConfiguration", parameters);
 
             lock (this)
             {
-                if (ConnectSystemChannel(configName))
+                if (ConnectSystemChannel(id))
                 {
-                    EsbMessage reply = DoRequest(dirExchange, systemChannel, toSend, "system", GetDirReplyQueueName(configName), systemReplyMessages);
+                    EsbMessage reply = DoRequest(dirExchange, systemChannel, toSend, "system", GetDirReplyQueueName(id), systemReplyMessages);
                     if (reply != null)
                     {
                         config = Configuration.MakeFromJson(reply.GetParams());
@@ -456,8 +464,8 @@ namespace MelreLio.ESB
         }
 
         /// <summary>
-        /// Accepts only JsonObject or JObject parameters. Any other type throws before anything is
-        /// sent.
+        /// JsonObject and JObject parameters are used as they are; any other object is serialised
+        /// when the message is sent.
         /// </summary>
         public EsbMessage SendControl<T>(string messageName, T parameters)
         {
@@ -475,7 +483,7 @@ namespace MelreLio.ESB
             }
             else
             {
-                throw new Exception("Paraments type not recognised");
+                toSend = EsbMessage.MakeControlMessage(subscriberId, messageName, (object)parameters);
             }
 
             return SendControl(toSend);
@@ -548,9 +556,7 @@ namespace MelreLio.ESB
                 {
                     if (ConnectProviderChannel())
                     {
-                        // The literal routing key "status" is used here for every message.
-                        // getStatusRoutingKey is not consulted.
-                        DoPublish(GetProviderStatusExchangeName(), providerChannel, toSend, "status");
+                        DoPublish(GetProviderStatusExchangeName(), providerChannel, toSend, getStatusRoutingKey(toSend.GetMessageName()));
                     }
                     else
                     {

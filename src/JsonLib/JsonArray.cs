@@ -56,6 +56,7 @@ namespace MelreLio.JsonLib
                     {
                         if ( inp == '"' ) { value = new JsonString(); }
                         else if ( inp == 't' || inp == 'f') { value = new JsonBoolean(); }
+                        else if (inp == 'n') { value = new JsonNull(); }
                         else if (inp == '+' || inp == '-' || (inp >= '0' && inp <= '9')) { value = new JsonNumber(); }
                         else if (inp == '[') { value = new JsonArray(); }
                         else if (inp == '{') { value = new JsonObject(); }

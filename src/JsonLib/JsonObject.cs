@@ -154,12 +154,9 @@ namespace MelreLio.JsonLib
             Put(key, new JsonNumber(value));
         }
     
-        /// <summary>
-        /// Writes straight into fields without ParseCache; a later parse of pending input can
-        /// overwrite this key.
-        /// </summary>
         public void AddDouble(string key, double value)
         {
+            ParseCache();
             fields[key] = new JsonNumber(value);
         }
     

@@ -1,8 +1,7 @@
 namespace MelreLio.JsonLib
 {
     /// <summary>
-    /// The value is stored, but IsPresent stays false for every instance the shown constructor
-    /// makes.
+    /// An integer that is present, for AddOptionalInteger.
     /// </summary>
     public class OptionalInteger
     {
@@ -11,7 +10,7 @@ namespace MelreLio.JsonLib
 
         public OptionalInteger(int value)
         {
-            this.isPresent = false;
+            this.isPresent = true;
             this.value = value;
         }
 

@@ -89,15 +89,12 @@ namespace MelreLio.Subscribers
         }
         public AbstractSubscriber(string serviceName, StatusProcessor statusProcessor, SubscriberOptions subscriberOptions = null)
         {
-           // subscriberOptions is not passed on to Setup here, so its OnConnected and
-           // OnDisconnected callbacks are not bound by this constructor.
-           Setup(serviceName, statusProcessor);
+           Setup(serviceName, statusProcessor, null, subscriberOptions);
         }
         
         public AbstractSubscriber(string serviceName, Action<EsbMessage> statusFunction, SubscriberOptions subscriberOptions = null)
         {
-            // As above, subscriberOptions is not forwarded to Setup.
-            Setup(serviceName, null, statusFunction);
+            Setup(serviceName, null, statusFunction, subscriberOptions);
         }
 
         /// <summary>

@@ -47,13 +47,14 @@ namespace MelreLio.Subscribers
             if (subscribers[serviceName].ContainsKey(type) == false)
             {
                 // The argument list must match a constructor of T: either serviceName alone or
-                // serviceName, handler and options.
+                // serviceName, handler and options. The options are bound below, not here, so
+                // their callbacks are added once.
                 List<Object> args = new List<Object>();
                 args.Add(serviceName);
                 if (statusProcessor != null)
                 {
                     args.Add(statusProcessor);
-                    args.Add(subscriberOptions);
+                    args.Add(null);
                 }
 
                 T subscriber = (T)Activator.CreateInstance(typeof(T), args.ToArray());

@@ -183,7 +183,9 @@ namespace MelreLio.Threads
         {
             var times = 0;
 
-            looping = false;
+            // Stopped first: a thread that never started is marked complete, and a running one is
+            // cancelled even if Run sets looping again.
+            StopThread();
             // Waits for Run to finish its current pass; logs roughly every 30 s (3000 x 10 ms) but
             // keeps waiting.
             while (!completed)
@@ -197,7 +199,6 @@ namespace MelreLio.Threads
                     times = 0;
                 }
             }
-            StopThread();
         }
 
         public override String ToString()

@@ -61,8 +61,8 @@ namespace MelreLio.Time
         }
 
         /// <summary>
-        /// Converts to 90 kHz ticks: microseconds times 90000/1000000, i.e. divide by 11.11, done
-        /// here as an integer divide by 11.
+        /// Converts to 90 kHz ticks: microseconds times 90000/1000000, i.e. times 9 then divided by
+        /// 100.
         /// </summary>
         public long GetAs90k()
         {
@@ -70,7 +70,7 @@ namespace MelreLio.Time
             long lu = frameRate.GetAttr().UsPerFrame;
             // Multiplied as long so long durations do not overflow int.
             long lt = lf * lu;
-            return (lt/11);
+            return (lt * 9 / 100);
         }
     }
 }

@@ -40,9 +40,14 @@ namespace MelreLio.Time
         // add 2 time durations, result is never negative and has wrap around
         public BTimeCode AddDuration(BDuration toAdd)
         {
-            // Wraps forward past midnight; a negative sum stays negative because C# % keeps the
-            // sign of the dividend.
-            int sum = (frames + toAdd.GetFrames()) % frameRate.GetAttr().FramesInDay;
+            // Wraps past midnight both ways; C# % keeps the sign of the dividend, so a negative
+            // sum is moved back into the day.
+            int framesInDay = frameRate.GetAttr().FramesInDay;
+            int sum = (frames + toAdd.GetFrames()) % framesInDay;
+            if (sum < 0)
+            {
+                sum += framesInDay;
+            }
 
             return new BTimeCode(sum, frameRate);
         }

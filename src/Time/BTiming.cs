@@ -175,9 +175,9 @@ namespace MelreLio.Time
                 case FrameRate.DF60:
                     if (fodMode)
                     {
-                        // DF60 inverse with 35964 per 10 minutes expected; the constants here are
-                        // used as they stand.
-                        int frames2 = frames + 18 * (frames / 21596) + 4 * ((frames % 21596 - 4) / 3596);
+                        // Inverse of the DF60 decode: 35964 frames per 10 minutes, 3596 per
+                        // dropped-frame minute, re-adding the skipped numbers.
+                        int frames2 = frames + 36 * (frames / 35964) + 4 * ((frames % 35964 - 4) / 3596);
                         hh = (frames2 / 216000) % 24;
                         mm = (frames2 / 3600) % 60;
                         ss = (frames2 / 60) % 60;

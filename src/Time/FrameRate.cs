@@ -22,7 +22,7 @@ namespace MelreLio.Time
         DF60,    // 59.94fps drop    0,HH;MM;SS;FF     5,178,821
         [FrameRateAttr(Label="ndf24", FramesInDay = 2073600, FPS = 24.0, UsPerFrame = 41666, FrameSeparator = ":")]
         NDF24,   // 24fps non drop   0,HH:MM:SS:FF     2,073,600
-        [FrameRateAttr(Label="df24", FramesInDay = 2071528, FPS = 23.976023976023978, UsPerFrame = 41083, FrameSeparator = ";")]
+        [FrameRateAttr(Label="df24", FramesInDay = 2071528, FPS = 23.976023976023978, UsPerFrame = 41708, FrameSeparator = ";")]
         DF24     // 23.976fps drop   0,HH;MM;SS;FF     2,071,528
     }
 }
