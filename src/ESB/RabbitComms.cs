@@ -169,6 +169,10 @@ namespace MelreLio.ESB
             }
 
             directoryUpdateMessageQueue.TidyUp();
+
+            // A directory update or status taken from a queue before it stopped may have
+            // connected again, so disconnect once more now that none of them runs.
+            DisconnectAll();
         }
 
         public void DisconnectAll()
