@@ -105,6 +105,10 @@ namespace MelreLio.Tests
             Assert.True(TestSupport.WaitFor(standby.TryActive));
             Assert.Equal(ProviderState.active, standby.GetProviderState());
             standby.TidyUp();
+            // Nothing of the tidied provider stays on the broker, though the directory update
+            // that its going active brought may still have been on its way.
+            Assert.False(QueueExists("testStandby_dirUpdateQ"));
+            Assert.False(QueueExists("testStandby_controlQ"));
         }
 
         [Fact]
@@ -175,6 +179,21 @@ namespace MelreLio.Tests
                     && (string)r["data"]["providerId"] == "loggingProvider");
             Assert.True(TestSupport.WaitFor(() => logged("control") && logged("controlReply")));
             provider.TidyUp();
+        }
+
+        private static bool QueueExists(string queue)
+        {
+            using IConnection connection = new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection();
+            using IModel channel = connection.CreateModel();
+            try
+            {
+                channel.QueueDeclarePassive(queue);
+                return true;
+            }
+            catch (RabbitMQ.Client.Exceptions.OperationInterruptedException e)
+            {
+                return e.ShutdownReason.ReplyCode != 404;
+            }
         }
 
         private class ConfigHandler : ConfigUpdatedHandler
