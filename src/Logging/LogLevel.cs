@@ -5,7 +5,7 @@ namespace MelreLio.Logging
     /// <summary>
     /// Each level is one bit, and the Value in its attribute matches the enum value, so levels
     /// combine into a mask. UNKNOWN is 0, so it never toggles anything. A new level needs the next
-    /// free bit, 0x800, with the same Value.
+    /// free bit, 0x1000, with the same Value.
     /// </summary>
     public enum LogLevel
     {
