@@ -19,24 +19,34 @@ rabbitmqctl -q await_startup
 rabbitmqctl -q list_vhosts | grep -qx /squared || rabbitmqctl -q add_vhost /squared
 rabbitmqctl -q set_permissions -p /squared guest ".*" ".*" ".*"
 
-dotnet build EsbServices -v q -nologo
-pkill -f "EsbServices.dll (directory|resourcegroup|bigdata)" || true
-mkdir -p /tmp/melrelio
-for service in directory resourcegroup bigdata; do
-  (cd EsbServices && nohup dotnet bin/Debug/net10.0/EsbServices.dll "$service" services.json \
-    >"/tmp/melrelio/$service.log" 2>&1 &)
-done
+dotnet build EsbServices -v q -nologo -clp:ErrorsOnly
 
-# The stand-ins answer once their queues are on the broker.
-for i in $(seq 1 60); do
-  queues=$(rabbitmqctl -q list_queues -p /squared name)
-  if grep -qx directoryService <<<"$queues" \
-    && grep -qx resourceGroupService1_controlQ <<<"$queues" \
-    && grep -qx bigDataService1_controlQ <<<"$queues"; then
-    echo "broker and stand-ins are up"
-    exit 0
-  fi
-  sleep 1
-done
-echo "stand-ins did not start: see /tmp/melrelio/*.log" >&2
-exit 1
+# Counts the stand-ins' queues on the broker: each stand-in answers once its queue is there.
+queues() {
+  rabbitmqctl -q list_queues -p /squared name \
+    | grep -cxE 'directoryService|resourceGroupService1_controlQ|bigDataService1_controlQ' || true
+}
+# Waits up to a minute for the count to be $1.
+await_queues() {
+  for i in $(seq 1 60); do
+    [ "$(queues)" = "$1" ] && return 0
+    sleep 1
+  done
+  echo "stand-ins did not reach $1 queues: see /tmp/melrelio/*.log" >&2
+  return 1
+}
+start() {
+  (cd EsbServices && nohup dotnet bin/Debug/net10.0/EsbServices.dll "$1" services.json \
+    >"/tmp/melrelio/$1.log" 2>&1 &)
+}
+
+pkill -f "EsbServices.dll (directory|resourcegroup|bigdata)" || true
+await_queues 0
+mkdir -p /tmp/melrelio
+# The directory first: the providers ask it for the protocol version as they connect.
+start directory
+await_queues 1
+start resourcegroup
+start bigdata
+await_queues 3
+echo "broker and stand-ins are up"
