@@ -15,6 +15,11 @@ if [ -n "$missing" ]; then
 fi
 
 rabbitmqctl -q status >/dev/null 2>&1 || rabbitmq-server -detached
+# await_startup gives up at once while the new node is not yet reachable, so it is asked again.
+for i in $(seq 1 60); do
+  rabbitmqctl -q await_startup >/dev/null 2>&1 && break
+  sleep 1
+done
 rabbitmqctl -q await_startup
 rabbitmqctl -q list_vhosts | grep -qx /squared || rabbitmqctl -q add_vhost /squared
 rabbitmqctl -q set_permissions -p /squared guest ".*" ".*" ".*"
