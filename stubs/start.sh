@@ -40,9 +40,10 @@ await_queues() {
   echo "stand-ins did not reach $1 queues: see /tmp/melrelio/*.log" >&2
   return 1
 }
+# In the background with all its output in its log, so that nothing holds this script's output.
 start() {
-  (cd EsbServices && nohup dotnet bin/Debug/net10.0/EsbServices.dll "$1" services.json \
-    >"/tmp/melrelio/$1.log" 2>&1 &)
+  (cd EsbServices && exec nohup dotnet bin/Debug/net10.0/EsbServices.dll "$1" services.json) \
+    >"/tmp/melrelio/$1.log" 2>&1 </dev/null &
 }
 
 pkill -f "EsbServices.dll (directory|resourcegroup|bigdata)" || true

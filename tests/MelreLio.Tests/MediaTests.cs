@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using MelreLio.MediaInformation;
 using MelreLio.Time;
 using Xunit;
@@ -9,7 +11,7 @@ namespace MelreLio.Tests
         [Fact]
         public void ReadsTechMetadataOfAFileAndRoundTripsItThroughJson()
         {
-            TechMetadata meta = new MediaMetadata().getTechMetadata("Data/tc.mov");
+            TechMetadata meta = new MediaMetadata().getTechMetadata(Path.Combine(AppContext.BaseDirectory, "Data", "tc.mov"));
 
             Assert.NotNull(meta);
             foreach (TechMetadata m in new[] { meta, new TechMetadata(meta.ToJson()) })
@@ -31,7 +33,7 @@ namespace MelreLio.Tests
         [Fact]
         public void AMissingFileGivesNull()
         {
-            Assert.Null(new MediaMetadata().getTechMetadata("Data/missing.mov"));
+            Assert.Null(new MediaMetadata().getTechMetadata(Path.Combine(AppContext.BaseDirectory, "Data", "missing.mov")));
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using MelreLio.ESB;
 using MelreLio.JsonLib;
@@ -72,7 +71,7 @@ namespace MelreLio.Tests
             Provider provider = new Provider(Echo);
             Assert.True(provider.TryActive());
 
-            using IConnection connection = new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection();
+            using IConnection connection = ConnectToBroker();
             using IModel channel = connection.CreateModel();
             string queue = channel.QueueDeclare().QueueName;
             channel.QueueBind(queue, "testProvider_statusEx", "namedStatus");
@@ -180,9 +179,14 @@ namespace MelreLio.Tests
             provider.TidyUp();
         }
 
+        private static IConnection ConnectToBroker()
+        {
+            return new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection();
+        }
+
         private static bool QueueExists(string queue)
         {
-            using IConnection connection = new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection();
+            using IConnection connection = ConnectToBroker();
             using IModel channel = connection.CreateModel();
             try
             {
