@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 namespace MelreLio.JsonLib
@@ -18,19 +19,19 @@ namespace MelreLio.JsonLib
         { value = val; }
 
         public JsonNumber(int val)
-        { value = val.ToString(); }
+        { value = val.ToString(CultureInfo.InvariantCulture); }
 
         public JsonNumber(long val)
-        { value = val.ToString(); }
+        { value = val.ToString(CultureInfo.InvariantCulture); }
 
         /// <summary>
-        /// Uses the current culture's ToString, so the decimal separator can differ from a dot.
+        /// Written with the invariant culture, so the decimal separator is always a dot.
         /// </summary>
         public JsonNumber(double val)
-        { value = val.ToString(); }
+        { value = val.ToString(CultureInfo.InvariantCulture); }
 
         public JsonNumber(float val)
-        { value = val.ToString(); }
+        { value = val.ToString(CultureInfo.InvariantCulture); }
 
         public int IntValue()
         { return int.Parse(value); }
@@ -39,18 +40,19 @@ namespace MelreLio.JsonLib
         { return long.Parse(value); }
 
         public double DoubleValue()
-        { return double.Parse(value); }
+        { return double.Parse(value, CultureInfo.InvariantCulture); }
 
         /// <summary>
         /// The default "0" acts as the empty marker: a leading '+' is dropped and a leading '-'
-        /// becomes "-0".
+        /// becomes "-0". An exponent letter, and a sign straight after it, are kept.
         /// </summary>
         public override int AddChar(int inp)
         {
             int ret = 0;
             if( (value == "0") && (inp == '+') ){ value = "0"; }
             else if( (value == "0") && (inp == '-') ) { value = "-0"; }
-            else if( inp == '.') { value = value + "."; }
+            else if( inp == '.' || inp == 'e' || inp == 'E') { value = value + (char)inp; }
+            else if( (inp == '+' || inp == '-') && (value.EndsWith("e") || value.EndsWith("E")) ) { value = value + (char)inp; }
             else if( inp >= '0' && inp <= '9' )
             { 
                 // Replaces the placeholder zero with the first digit, e.g. "-0" then '5' gives

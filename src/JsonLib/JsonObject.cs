@@ -22,6 +22,7 @@ namespace MelreLio.JsonLib
         };
 
         string key= "";
+        char keyQuote;
         JsonValue value = null;
         State state;
         Dictionary<string, JsonValue> fields;
@@ -739,8 +740,7 @@ namespace MelreLio.JsonLib
         }
 
         /// <summary>
-        /// Only keys present in both objects are compared, so missing or extra keys do not make
-        /// objects unequal.
+        /// Equal when both objects hold the same keys with equal values, in any order.
         /// </summary>
         public override bool Equals(object other)
         {
@@ -749,21 +749,27 @@ namespace MelreLio.JsonLib
             {
                 JsonObject otherJo = (JsonObject)other;
     		    otherJo.ParseCache();
+                if (fields.Count != otherJo.fields.Count) { return false; }
                 foreach (String k in otherJo.fields.Keys)
                 {
                     if (fields.ContainsKey(k))
                     {
                         if (!fields[k].Equals(otherJo.fields[k])) { return false; }
                     }
+                    else { return false; }
                 }
                 return true;
             }
             else { return false; }
         }
 
+        /// <summary>
+        /// From the parsed fields with sorted keys, so the hash does not change once buffered text
+        /// is parsed and equal objects share it whatever the order of their keys.
+        /// </summary>
         public override int GetHashCode()
         {
-            return ToString().GetHashCode();
+            return PrettyPrint().GetHashCode();
         }
 
         bool IsReady()
@@ -785,13 +791,13 @@ namespace MelreLio.JsonLib
                     switch (state)
                     {
                         case State.WAITKEY:
-                            // Keys may be quoted with either quote character, but no escape
-                            // handling applies inside keys.
-                            if (c == '"' || c == '\'') { state = State.INKEY; sb = new StringBuilder(1024); }
+                            // Keys may be quoted with either quote character and end at the same
+                            // one, but no escape handling applies inside keys.
+                            if (c == '"' || c == '\'') { state = State.INKEY; keyQuote = c; sb = new StringBuilder(1024); }
                             else if (c == '}') { state = State.READY; }
                             break;
                         case State.INKEY:
-                            if (c == '"' || c == '\'') { state = State.WAITCOLON; key = sb.ToString(); sb = null; }
+                            if (c == keyQuote) { state = State.WAITCOLON; key = sb.ToString(); sb = null; }
                             else { sb.Append(c); }
                             break;
                         case State.WAITCOLON:

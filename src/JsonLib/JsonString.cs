@@ -79,9 +79,13 @@ namespace MelreLio.JsonLib
             dict.Add( "\\n" , "\n" );
             dict.Add( "\\r" , "\r" );
             dict.Add( "\\t" , "\t" );
+            dict.Add( "\\/" , "/" );
+            dict.Add( "\\b" , "\b" );
+            dict.Add( "\\f" , "\f" );
 
-            var regex = new Regex(String.Join("|", dict.Keys.Select (k => Regex.Escape(k))));
-            string outp = regex.Replace(inp, m => dict[m.Value]);
+            // A \uXXXX escape, tried after the others so an escaped backslash is taken first.
+            var regex = new Regex(String.Join("|", dict.Keys.Select (k => Regex.Escape(k))) + @"|\\u[0-9a-fA-F]{4}");
+            string outp = regex.Replace(inp, m => m.Value.Length == 6 ? ((char)Convert.ToInt32(m.Value.Substring(2), 16)).ToString() : dict[m.Value]);
             return outp;
         }
 

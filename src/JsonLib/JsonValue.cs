@@ -38,7 +38,7 @@ namespace MelreLio.JsonLib
         /// </summary>
         protected string DotAppend(string s1, string s2)
         {
-            StringBuilder builder = new StringBuilder(s1.Length + s2.Length + 1);
+            StringBuilder builder = new StringBuilder(s1.Length + (s2 == null ? 0 : s2.Length) + 1);
             builder.Append(s1);
             if (!string.IsNullOrEmpty(s2))
             {

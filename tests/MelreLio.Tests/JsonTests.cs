@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using MelreLio.JsonLib;
 using Xunit;
@@ -85,8 +86,45 @@ namespace MelreLio.Tests
             Assert.True(jo.Contains(JsonObject.MakeFromString("{\"a\":{\"b\":1}}")));
             Assert.False(jo.Contains(JsonObject.MakeFromString("{\"a\":{\"b\":2}}")));
             Assert.False(jo.Contains(JsonObject.MakeFromString("{\"z\":1}")));
-            Assert.True(jo.Equals(JsonObject.MakeFromString("{\"c\":[1,{\"d\":true}],\"z\":0}")));
+            Assert.False(jo.Equals(JsonObject.MakeFromString("{\"c\":[1,{\"d\":true}],\"z\":0}")));
             Assert.False(jo.Equals(JsonObject.MakeFromString("{\"c\":[1,{\"d\":false}]}")));
+            Assert.False(jo.Equals(new JsonObject()));
+            Assert.True(jo.Equals(JsonObject.MakeFromString("{\"c\":[1,{\"d\":true}],\"a\":{\"b\":1}}")));
+            Assert.False(jo.GetJsonArray("c").Equals(JsonObject.MakeFromString("{\"c\":[1]}").GetJsonArray("c")));
+            Assert.Equal("a", new KeyJoiner().Join("a", null));
+        }
+
+        [Fact]
+        public void ExponentsEscapesAndNumbersUnderAnyCultureAreRead()
+        {
+            JsonObject jo = JsonObject.MakeFromString("{\"big\":1.5e3,\"small\":-2E-2,\"list\":[1e+2,3],\"s\":\"a\\/b\\u00e9\\b\\f\"}");
+            Assert.Equal(1500, jo.GetDouble("big"));
+            Assert.Equal(-0.02, jo.GetDouble("small"));
+            Assert.Equal(2, jo.GetJsonArray("list").Size());
+            Assert.Equal("a/b\u00e9\b\f", jo.GetString("s"));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            try
+            {
+                jo = JsonObject.MakeFromString("{\"ratio\":2.5}");
+                Assert.Equal(2.5, jo.GetDouble("ratio"));
+                jo.AddDouble("half", 0.5);
+                jo.AddInteger("minus", -5);
+                Assert.Equal("{\"ratio\":2.5,\"half\":0.5,\"minus\":-5}", jo.ToString());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        private class KeyJoiner : JsonNull
+        {
+            public string Join(string first, string second)
+            {
+                return DotAppend(first, second);
+            }
         }
 
         [Fact]
