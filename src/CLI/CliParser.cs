@@ -71,7 +71,7 @@ namespace MelreLio.CLI
         private int GetNextParam(string param)
         {
             int i = param.IndexOf(" -");
-            if(param.Length > 2 && char.IsDigit(param[i + 2]))
+            if(param.Length > i + 2 && char.IsDigit(param[i + 2]))
             {
                 i = param.IndexOf(" -", i + 2);
             }
@@ -91,9 +91,9 @@ namespace MelreLio.CLI
 
                 foreach (string param in splitInput)
                 {
-                    // A dash followed by a digit is a negative number, not an option. A lone "-"
-                    // throws here, since param[1] does not exist.
-                    if( param.StartsWith("-") && !char.IsDigit(param[1]))
+                    // A dash followed by a digit is a negative number, and a lone "-" is a plain
+                    // word; neither is an option.
+                    if( param.StartsWith("-") && param.Length > 1 && !char.IsDigit(param[1]))
                     {
                         // The value is everything after the option up to the next option. IndexOf
                         // finds the first occurrence, so an option text that also appears earlier

@@ -250,11 +250,11 @@ namespace MelreLio.ESB
         }
 
         /// <summary>
-        /// Builds a new JObject on every call by reparsing parameters.
+        /// Builds a new JObject on every call by reparsing the parameters.
         /// </summary>
         public JObject GetParamsAsJObject()
         {
-            return JObject.Parse(parameters.ToString());
+            return JObject.Parse(GetParams().ToString());
         }
 
         public string GetFrom()

@@ -177,9 +177,10 @@ namespace MelreLio.ESB
                 messageLoggingBigDataService = config.GetConfigData().GetStringDefault("messageLoggingBigDataService", "");
                 if (bigData != null)
                 {
-                    // The old logger is tidied before a replacement is made, so a change of
-                    // service never leaves two running.
+                    // The old logger is tidied and dropped before a replacement is made, so a
+                    // change of service never leaves two running and none is used once tidied.
                     bigData.TidyUp();
+                    bigData = null;
                 }
                 if (messageLoggingBigDataService != "")
                 {
@@ -311,6 +312,11 @@ namespace MelreLio.ESB
         public void TidyUp()
         {
             rabbit.TidyUp();
+            if (bigData != null)
+            {
+                bigData.TidyUp();
+                bigData = null;
+            }
         }
 
         #region Evolve

@@ -782,12 +782,18 @@ namespace MelreLio.ESB
                         // the same host.
                         NextHost();
                         systemChannel = null;
+                        // A connection made before the failure is closed, so the next try makes a
+                        // new one rather than finding it open with no channel.
+                        systemConnection?.Abort();
+                        systemConnection = null;
                     }
                     catch (Exception ex)
                     {
                         Log.LogException("unable to create system channel", ex);
                         NextHost();
                         systemChannel = null;
+                        systemConnection?.Abort();
+                        systemConnection = null;
                     }
                 }
                 else
@@ -936,12 +942,16 @@ namespace MelreLio.ESB
                         Log.LogException("timeout creating provider channel", e);
                         NextHost();
                         providerChannel = null;
+                        providerConnection?.Abort();
+                        providerConnection = null;
                     }
                     catch (Exception ex)
                     {
                         Log.LogException("unable to create provider channel", ex);
                         NextHost();
                         providerChannel = null;
+                        providerConnection?.Abort();
+                        providerConnection = null;
                     }
 
                 }
@@ -1083,12 +1093,16 @@ namespace MelreLio.ESB
                         Log.LogException("timeout creating subscriber channel", e);
                         NextHost();
                         subscriberChannel = null;
+                        subscriberConnection?.Abort();
+                        subscriberConnection = null;
                     }
                     catch (System.Exception ex)
                     {
                         Log.LogException("unable to create subscriber channel", ex);
                         NextHost();
                         subscriberChannel = null;
+                        subscriberConnection?.Abort();
+                        subscriberConnection = null;
                     }
                 }
                 else
@@ -1194,10 +1208,16 @@ namespace MelreLio.ESB
                     int numTries = 0;
 
                     // TryTake runs before the counter check, so numTries from 0 to 15 gives 16
-                    // waits of 2000 ms each. When it times out, ret is left null by TryTake.
-                    while (!replyMessages.TryTake(out ret, timeout) && (numTries < timeoutLoops))
+                    // waits of 2000 ms each. When it times out, ret is left null by TryTake. A
+                    // reply with another sequence number came late for an earlier request and is
+                    // passed over.
+                    while ((!replyMessages.TryTake(out ret, timeout) || (ret != null && ret.GetSequenceNumber() != request.GetSequenceNumber())) && (numTries < timeoutLoops))
                     {
                         numTries++;
+                    }
+                    if (ret != null && ret.GetSequenceNumber() != request.GetSequenceNumber())
+                    {
+                        ret = null;
                     }
                 }
                 else

@@ -77,7 +77,7 @@ namespace MelreLio.FileOperations
             {
                 ok = CopyDirectory(from, to);
             }
-            else if ((fa & FileAttributes.Normal) != 0)
+            else
             {
                 ok = CopyFile(from, to);
             }

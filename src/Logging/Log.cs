@@ -2,6 +2,7 @@ using System;
 using MelreLio.ESB;
 using MelreLio.FileOperations;
 using MelreLio.JsonLib;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace MelreLio.Logging
@@ -14,14 +15,13 @@ namespace MelreLio.Logging
         private static LogWriter logWriter;
         
         /// <summary>
-        /// The check is not locked, so two threads arriving first could each create a writer and
-        /// register the handlers twice.
+        /// When two threads, or a log call made while the writer is made, arrive first, only the
+        /// writer stored first is kept and the handlers are registered once.
         /// </summary>
         public static LogWriter GetLogWriter()
         {
-            if (logWriter == null)
+            if (logWriter == null && Interlocked.CompareExchange(ref logWriter, new LogWriter(), null) == null)
             {
-                logWriter = new LogWriter();
                 // Handlers are registered once together with the writer so crashes and unobserved
                 // task faults still reach the log.
                 AppDomain.CurrentDomain.UnhandledException += (sender, e) =>

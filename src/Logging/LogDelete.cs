@@ -5,7 +5,8 @@ using MelreLio.FileOperations;
 namespace MelreLio.Logging
 {
     /// <summary>
-    /// Deletes files whose names start with logKey and whose date is more than keepDays days old.
+    /// Deletes files whose names start with logKey and an underscore, as the writer names them,
+    /// and whose date is more than keepDays days old.
     /// </summary>
     class LogDelete
     {
@@ -18,7 +19,7 @@ namespace MelreLio.Logging
             {
                 // There is no extension check, so zipped logs with the same prefix are deleted as
                 // well.
-                if (lf.GetName().StartsWith(logKey) && (lf.GetDate()).CompareTo(checkDate) < 0)
+                if (lf.GetName().StartsWith(logKey + "_") && (lf.GetDate()).CompareTo(checkDate) < 0)
                 {
                     Log.LogInfo("Deleting old log file {0}", lf.GetName());
                     string fullPath = DirectoryOperations.AddPaths(path, lf.GetName());

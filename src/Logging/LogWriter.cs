@@ -200,12 +200,13 @@ namespace MelreLio.Logging
 
         public void CloseLog()
         {
-            // Flushes until a 2 s wait finds nothing in the queue.
+            // The interval thread is stopped first, so it does not write the same file at the same
+            // time; then flushes until a 2 s wait finds nothing in the queue.
+            TidyUp();
+
             while (ProcessLog())
             {
             }
-            
-            TidyUp();
         }
 
         public void SetFileName(string fileName)

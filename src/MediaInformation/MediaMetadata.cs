@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using MediaInfo.DotNetWrapper.Enumerations;
 using MelreLio.Logging;
@@ -46,9 +47,9 @@ namespace MelreLio.MediaInformation
                             var format = mediaInfo.Get(StreamKind.General, 0, "Format", InfoKind.Text, InfoKind.Name);
                             var rate = mediaInfo.Get(StreamKind.General, 0, "FrameRate", InfoKind.Text, InfoKind.Name);
                             Log.LogDebug("[{0}] -- Duration: [{1}] Format: [{2}]/[{3}] FrameRate: [{4}]", path,duration,rawFormat,format, rate);
-                            // Double.Parse uses the current culture, and an empty FrameRate throws
-                            // and is logged by the catch below.
-                            double drate = Double.Parse(rate);
+                            // MediaInfo writes the rate with a dot whatever the culture; an empty
+                            // FrameRate throws and is logged by the catch below.
+                            double drate = Double.Parse(rate, CultureInfo.InvariantCulture);
                             FrameRate frameRate = FrameRateLookup.FromRate(drate);
 
                             string timecode = "";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using MelreLio.Logging;
 
 namespace MelreLio.Threads
@@ -16,13 +17,16 @@ namespace MelreLio.Threads
 
         public static ThreadMonitor Get()
         {
-            // Lazy creation without a lock; two threads calling first at once can create two
-            // monitors.
+            // Lazy creation: when two threads call first at once, only the monitor stored first is
+            // kept and started.
             if (threadMonitor == null)
             {
-                threadMonitor = new ThreadMonitor();
+                ThreadMonitor created = new ThreadMonitor();
                 // Started here, so the first Get also starts the monitoring thread.
-                threadMonitor.StartThread();
+                if (Interlocked.CompareExchange(ref threadMonitor, created, null) == null)
+                {
+                    created.StartThread();
+                }
             }
             return threadMonitor;
         }
@@ -44,11 +48,9 @@ namespace MelreLio.Threads
 
         public void RemoveThread(Guid uuid)
         {
-            // ContainsKey runs outside the lock while other threads may be changing the
-            // dictionary.
-            if (threadInfoList.ContainsKey(uuid))
+            lock (this)
             {
-                lock (this)
+                if (threadInfoList.ContainsKey(uuid))
                 {
                     threadInfoList.Remove(uuid);
                 }
@@ -57,9 +59,9 @@ namespace MelreLio.Threads
 
         public void IncrementLoop(Guid uuid)
         {
-            if (threadInfoList.ContainsKey(uuid))
+            lock (this)
             {
-                lock (this)
+                if (threadInfoList.ContainsKey(uuid))
                 {
                     threadInfoList[uuid].IncrementLoop();
                 }

@@ -204,11 +204,13 @@ namespace MelreLio.Time
         private void NonFodEncode(int frames, out int hh, out int mm, out int ss, out int ff)
         {
             var fps = frameRate.GetAttr().FPS;
-            double dt = frames / fps;
+            // The second is the last one whose first frame, rounded as NonFodDecode rounds it, is
+            // not after this frame, and ff counts on from that frame, so ff stays below the rate
+            // and the text decodes back to the same frame.
+            double dt = (frames + 0.5) / fps;
             double dt2 = Math.Truncate(dt);
             int rem = Convert.ToInt32(dt2);
-            // Fractional second converted back to a frame index, rounded by Convert.
-            ff = Convert.ToInt32((dt - dt2) / (1 / fps));
+            ff = frames - Convert.ToInt32(dt2 * fps);
 
             // Hours wrap at 24, so durations over a day lose whole days in the text form.
             hh = (rem/3600)%24;

@@ -21,13 +21,14 @@ namespace MelreLio.Time
         BDuration autoStop;             // stop when reach 0
         int countFrames;
 
-        /// <summary>
-        /// Restored counters have no autoStop, so CountDownToZero on them fails in GetOffset.
-        /// </summary>
         public Counter(JsonObject jo)
         {
             mode = CounterModeLookup.FromString(jo.GetString("mode"));
             reference = new BDateTime(jo.GetObject("reference"));
+            if (jo.HasKey("autoStop"))
+            {
+                autoStop = new BDuration(jo.GetObject("autoStop"));
+            }
         }
 
         public Counter(CounterMode mode, BDateTime reference)
@@ -50,7 +51,10 @@ namespace MelreLio.Time
             var jo = new JsonObject();
             jo.AddString("mode",mode.GetAttr().Label);
             jo.AddObject("reference", reference.ToJson());
-            // autoStop is not written, so it does not survive a JSON round trip.
+            if (autoStop != null)
+            {
+                jo.AddObject("autoStop", autoStop.ToJson());
+            }
             return jo;
         }
 

@@ -67,6 +67,8 @@ namespace MelreLio.Tests
             CliParser parser = new CliParser();
             parser.AddCommand(new EchoCommand());
             Assert.Equal(new List<string> { "-5 3", "x y", "", "-2" }, parser.ProcessCommand("Echo -n -5 3 -s x y -m -2 -f"));
+            // A lone dash is no option.
+            Assert.Equal(new List<string> { "", "x", "", "-1" }, parser.ProcessCommand("Echo -s x -"));
         }
 
         private class EchoCommand : CliCommand

@@ -33,6 +33,10 @@ namespace MelreLio.Tests
             Assert.True(DirectoryOperations.Copy(source, DirectoryOperations.AddPaths(root, "target")));
             Assert.Equal("b", File.ReadAllText(DirectoryOperations.AddPaths(root, "target", "sub", "b.txt")));
             Assert.Throws<IOException>(() => DirectoryOperations.Copy(source, DirectoryOperations.AddPaths(root, "target")));
+            string readOnly = DirectoryOperations.AddPaths(root, "readOnly.txt");
+            File.WriteAllText(readOnly, "r");
+            File.SetAttributes(readOnly, FileAttributes.ReadOnly);
+            Assert.True(DirectoryOperations.Copy(readOnly, DirectoryOperations.AddPaths(root, "copyOfReadOnly.txt")));
 
             LocalFile listed = DirectoryOperations.DirectoryListDetail(source).Single();
             Assert.Equal("a.txt", listed.GetName());

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using MelreLio.MediaInformation;
 using MelreLio.Time;
@@ -11,7 +12,11 @@ namespace MelreLio.Tests
         [Fact]
         public void ReadsTechMetadataOfAFileAndRoundTripsItThroughJson()
         {
+            // Under a culture whose decimal separator is a comma, as where the program may run.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
             TechMetadata meta = new MediaMetadata().getTechMetadata(Path.Combine(AppContext.BaseDirectory, "Data", "tc.mov"));
+            CultureInfo.CurrentCulture = culture;
 
             Assert.NotNull(meta);
             foreach (TechMetadata m in new[] { meta, new TechMetadata(meta.ToJson()) })

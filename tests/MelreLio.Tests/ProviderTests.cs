@@ -50,6 +50,7 @@ namespace MelreLio.Tests
             Assert.Equal("testStatus", status.GetMessageName());
             Assert.Equal(3, status.GetParams().GetInt("count"));
             Assert.Contains("\"count\":3", status.ToString());
+            Assert.Equal(3, (int)EsbMessage.MakeStatusMessage("testProvider", "testStatus", (object)new { count = 3 }).GetParamsAsJObject()["count"]);
 
             subscriber.TidyUp();
             provider.TidyUp();
@@ -107,6 +108,21 @@ namespace MelreLio.Tests
             // that its going active brought may still have been on its way.
             Assert.False(QueueExists("testStandby_dirUpdateQ"));
             Assert.False(QueueExists("testStandby_controlQ"));
+        }
+
+        [Fact]
+        public void ASecondProviderWithTheSameIdConnectsOnceTheFirstHasGone()
+        {
+            LoginDetails.Set("localhost", "guest", "guest", "testProvider");
+            Provider first = new Provider(Echo);
+            Assert.True(first.TryActive());
+            // Its queues are held by the first, so it cannot connect yet.
+            Provider second = new Provider(Echo);
+            Assert.False(second.TryActive());
+
+            first.TidyUp();
+            Assert.True(TestSupport.WaitFor(second.TryActive));
+            second.TidyUp();
         }
 
         [Fact]

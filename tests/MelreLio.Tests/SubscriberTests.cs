@@ -2,11 +2,13 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using MelreLio.ESB;
 using MelreLio.JsonLib;
 using MelreLio.Threads;
 using Newtonsoft.Json.Linq;
+using RabbitMQ.Client;
 using Xunit;
 
 namespace MelreLio.Tests
@@ -50,6 +52,14 @@ namespace MelreLio.Tests
 
             Assert.True(subscriber.Connect());
             Assert.True(subscriber.Connected());
+            // A reply that came too late for an earlier request is not taken for the next one's.
+            using (IConnection connection = new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection())
+            using (IModel channel = connection.CreateModel())
+            {
+                EsbMessage late = EsbMessage.MakeControlReply("testProvider", EsbMessage.MakeControlMessage("x", "double"), Value(0));
+                channel.BasicPublish("", subscriber.GetSubscriberId() + "_testProvider_replyQ", null, late.GetBytes());
+            }
+            Thread.Sleep(500);
             Assert.Equal(4, subscriber.SendControl("double", Value(2)).GetParams().GetInt("doubled"));
             Assert.Equal(6, (await subscriber.SendControlAsync("double", Value(3))).GetParams().GetInt("doubled"));
             Assert.Equal(10, subscriber.SendControl("double", JObject.Parse("{\"value\":5}")).GetParams().GetInt("doubled"));

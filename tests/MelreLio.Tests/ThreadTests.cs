@@ -48,6 +48,28 @@ namespace MelreLio.Tests
         }
 
         [Fact]
+        public void LoopsAreCountedWhileThreadsComeAndGo()
+        {
+            ThreadMonitor monitor = ThreadMonitor.Get();
+            CountingThread thread = new CountingThread("comesAndGoesTest");
+            System.Guid guid = System.Guid.NewGuid();
+            Task comesAndGoes = Task.Run(() =>
+            {
+                for (int i = 0; i < 200000; i++)
+                {
+                    monitor.AddThread(guid, thread);
+                    monitor.RemoveThread(guid);
+                }
+            });
+            while (!comesAndGoes.IsCompleted)
+            {
+                monitor.IncrementLoop(guid);
+            }
+            comesAndGoes.Wait();
+            thread.TidyUp();
+        }
+
+        [Fact]
         public void AThreadThatNeverStartedTidiesUp()
         {
             CountingThread thread = new CountingThread("neverStartedTest");

@@ -51,6 +51,9 @@ namespace MelreLio.Tests
             Assert.Equal("00:00:01:00", new BDuration(1.03, FrameRate.NDF25).ToString());
             Assert.Equal(90000, new BDuration("00:00:01:00", FrameRate.NDF25).GetAs90k());
             Assert.Equal(5400000, new BDuration("00:01:00:00", FrameRate.NDF50).GetAs90k());
+            // At 29.97 fps the frame field stays below 30 and a duration's text comes back as it was.
+            Assert.Equal("00:00:30;00", new BDuration("00:00:00;00", FrameRate.DF30).AddFrames(899).ToString());
+            Assert.Equal("00:00:17;00", new BDuration("00:00:17;00", FrameRate.DF30).ToString());
         }
 
         [Fact]
@@ -83,6 +86,7 @@ namespace MelreLio.Tests
             Assert.Equal("00:00:58:00", toZero.ToString(later));
             Assert.Equal("00:00:00:00", toZero.ToString(start.AddFrames(2000)));
             Assert.Equal("countDownToZero", minute.GetAsCounter(start, CounterMode.CountDownToZero).ToJson().GetObject("counter").GetString("mode"));
+            Assert.Equal("00:01:00:00", toZero.ToJson().GetObject("counter").GetObject("autoStop").GetString("duration"));
 
             BDateTimeCount clock = start.GetAsCounter(start, CounterMode.CountUp);
             Assert.Equal("2026-12-14 10:00:02:00", clock.ToString(later));

@@ -352,10 +352,10 @@ namespace MelreLio.Subscribers.ResourceGroupService
                 var compressedStream = new System.IO.MemoryStream(result.GetMessage().GetParams().GetByteArray("resources"));
                 var zipStream = new System.IO.Compression.GZipStream(compressedStream, System.IO.Compression.CompressionMode.Decompress);
                 var sr = new System.IO.StreamReader(zipStream);
-                var reader = new JsonTextReader(sr);
+                // Disposing the reader closes the StreamReader, the GZip stream and the memory
+                // stream in turn. The whole list is read into memory before the result is built.
+                using var reader = new JsonTextReader(sr);
                 var serializer = new JsonSerializer();
-                // The stream, GZip and reader objects are never disposed. The whole list is read
-                // into memory before the result is built.
                 var resources = serializer.Deserialize<List<Resource<TResourceData>>>(reader);
                 var newResult = new QueryResourcesResult<TResourceData>
                 {
