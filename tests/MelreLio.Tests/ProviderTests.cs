@@ -51,6 +51,7 @@ namespace MelreLio.Tests
             Assert.Equal(3, status.GetParams().GetInt("count"));
             Assert.Contains("\"count\":3", status.ToString());
             Assert.Equal(3, (int)EsbMessage.MakeStatusMessage("testProvider", "testStatus", (object)new { count = 3 }).GetParamsAsJObject()["count"]);
+            Assert.Contains("\"count\":3", EsbMessage.MakeStatusMessage("testProvider", "testStatus", (object)new { count = 3 }).ToString());
 
             subscriber.TidyUp();
             provider.TidyUp();

@@ -81,6 +81,13 @@ namespace MelreLio.Tests
             Assert.Equal(new List<bool> { false }, connected);
             Assert.Equal(new List<bool> { true, false }, disconnected);
             subscriber.Close();
+
+            // The options reach a subscriber made with a status processor too.
+            var viaProcessor = new List<bool>();
+            GenericSubscriber withProcessor = new GenericSubscriber("testService", new Collector(removable), new SubscriberOptions(initial => viaProcessor.Add(initial)));
+            Assert.True(withProcessor.Connect());
+            Assert.Equal(new List<bool> { false }, viaProcessor);
+            withProcessor.Close();
             provider.TidyUp();
         }
 
