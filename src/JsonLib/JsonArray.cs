@@ -236,14 +236,14 @@ namespace MelreLio.JsonLib
         }
 
         /// <summary>
-        /// Element-by-element comparison of arrays of the same length; order matters.
+        /// Element-by-element comparison driven by the other array's length; order matters, and
+        /// the lengths must match.
         /// </summary>
         public override bool Equals(object other)
         {
             if (other is JsonArray)
             {
                 JsonArray otherA = (JsonArray)other;
-                if (otherA.Size() != array.Count) { return false; }
                 for (int i = 0; i < otherA.Size(); i++)
                 {
                     if (i < array.Count)
@@ -255,7 +255,7 @@ namespace MelreLio.JsonLib
                     }
                     else { return false; }
                 }
-                return true;
+                return array.Count == otherA.Size();
             }
             else { return false; }
         }

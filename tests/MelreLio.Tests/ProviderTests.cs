@@ -73,7 +73,7 @@ namespace MelreLio.Tests
             Provider provider = new Provider(Echo);
             Assert.True(provider.TryActive());
 
-            using IConnection connection = ConnectToBroker();
+            using IConnection connection = TestSupport.ConnectToBroker();
             using IModel channel = connection.CreateModel();
             string queue = channel.QueueDeclare().QueueName;
             channel.QueueBind(queue, "testProvider_statusEx", "namedStatus");
@@ -196,14 +196,9 @@ namespace MelreLio.Tests
             provider.TidyUp();
         }
 
-        private static IConnection ConnectToBroker()
-        {
-            return new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection();
-        }
-
         private static bool QueueExists(string queue)
         {
-            using IConnection connection = ConnectToBroker();
+            using IConnection connection = TestSupport.ConnectToBroker();
             using IModel channel = connection.CreateModel();
             try
             {

@@ -53,7 +53,7 @@ namespace MelreLio.Tests
             Assert.True(subscriber.Connect());
             Assert.True(subscriber.Connected());
             // A reply that came too late for an earlier request is not taken for the next one's.
-            using (IConnection connection = new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection())
+            using (IConnection connection = TestSupport.ConnectToBroker())
             using (IModel channel = connection.CreateModel())
             {
                 EsbMessage late = EsbMessage.MakeControlReply("testProvider", EsbMessage.MakeControlMessage("x", "double"), Value(0));

@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using MelreLio.ESB;
+using RabbitMQ.Client;
 using Xunit;
 
 namespace MelreLio.Tests
@@ -40,6 +41,11 @@ namespace MelreLio.Tests
                 Thread.Sleep(100);
             }
             return true;
+        }
+
+        public static IConnection ConnectToBroker()
+        {
+            return new ConnectionFactory { HostName = "localhost", VirtualHost = "/squared" }.CreateConnection();
         }
 
         /// <summary>
