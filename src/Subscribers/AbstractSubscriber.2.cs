@@ -148,9 +148,11 @@ namespace MelreLio.Subscribers
         {
             // Duplicates are ignored so a processor bound twice through the manager is still
             // called only once per message.
+            // Each change makes a new list, as Close does, so a loop in progress on the status or
+            // connection thread is not changed under it.
             if (statusProcessors.Contains(statusProcessor) == false)
             {
-                statusProcessors.Add(statusProcessor);
+                statusProcessors = new List<StatusProcessor>(statusProcessors) { statusProcessor };
             }
             // The returned handle removes the processor; removing one that is already gone does
             // nothing.
@@ -158,25 +160,25 @@ namespace MelreLio.Subscribers
         }
         public void RemoveStatusProcessor(StatusProcessor statusProcessor)
         {
-            statusProcessors.Remove(statusProcessor);
+            statusProcessors = statusProcessors.FindAll(processor => !Equals(processor, statusProcessor));
         }
         public AddProcessorResult  AddStatusFunction(Action<EsbMessage> statusFunction)
         {
             if (statusFunctions.Contains(statusFunction) == false)
             {
-                statusFunctions.Add(statusFunction);
+                statusFunctions = new List<Action<EsbMessage>>(statusFunctions) { statusFunction };
             }
             return new AddProcessorResult(() => RemoveStatusFunction(statusFunction));
         }
         public void RemoveStatusFunction(Action<EsbMessage> statusFunction)
         {
-            statusFunctions.Remove(statusFunction);
+            statusFunctions = statusFunctions.FindAll(function => !Equals(function, statusFunction));
         }
         public AddProcessorResult AddConnectedProcessor(OnConnectedDelegate OnConnected)
         {
             if (connectedProcessors.Contains(OnConnected) == false)
             {
-                connectedProcessors.Add(OnConnected);
+                connectedProcessors = new List<OnConnectedDelegate>(connectedProcessors) { OnConnected };
             }
 
             // A processor added after the connection is up is called at once with initial=true, so
@@ -190,13 +192,13 @@ namespace MelreLio.Subscribers
         }
         public void RemoveConnectedProcessor(OnConnectedDelegate OnConnected)
         {
-            connectedProcessors.Remove(OnConnected);
+            connectedProcessors = connectedProcessors.FindAll(processor => !Equals(processor, OnConnected));
         }
         public AddProcessorResult AddDisconnectedProcessor(OnDisconnectedDelegate OnDisconnected)
         {
             if (disconnectedProcessors.Contains(OnDisconnected) == false)
             {
-                disconnectedProcessors.Add(OnDisconnected);
+                disconnectedProcessors = new List<OnDisconnectedDelegate>(disconnectedProcessors) { OnDisconnected };
             }
 
             // Mirrors the connected case: a processor added while disconnected is told at once
@@ -209,7 +211,7 @@ namespace MelreLio.Subscribers
         }
         public void RemoveDisconnectedProcessor(OnDisconnectedDelegate OnDisconnected)
         {
-            disconnectedProcessors.Remove(OnDisconnected);
+            disconnectedProcessors = disconnectedProcessors.FindAll(processor => !Equals(processor, OnDisconnected));
         }
 
 

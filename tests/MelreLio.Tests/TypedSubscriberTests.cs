@@ -66,16 +66,20 @@ namespace MelreLio.Tests
             GenericSubscriber subscriber = new GenericSubscriber("testService", m => all.Add(m.GetMessageName()), options);
             AddProcessorResult handle = subscriber.AddStatusFunction(m => removable.Add(m.GetMessageName()));
             AddProcessorResult processorHandle = subscriber.AddStatusProcessor(new Collector(removable));
+            // A handler that removes itself while a message is handed out.
+            AddProcessorResult once = null;
+            once = subscriber.AddStatusFunction(m => { once.dispose(); removable.Add("once"); });
 
             Assert.True(subscriber.Connect());
             provider.SendStatusEvent("first", new JsonObject());
             Assert.True(all.TryTake(out _, 10000));
+            Assert.True(TestSupport.WaitFor(() => removable.Contains("once")));
             handle.dispose();
             processorHandle.dispose();
             provider.SendStatusEvent("second", new JsonObject());
             Assert.True(all.TryTake(out string second, 10000));
             Assert.Equal("second", second);
-            Assert.Equal(new List<string> { "first", "first" }, removable);
+            Assert.Equal(new List<string> { "first", "first", "once" }, removable);
 
             subscriber.GetSubscriber().Disconnect();
             Assert.Equal(new List<bool> { false }, connected);
