@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using MelreLio.ESB;
 using MelreLio.JsonLib;
 using RabbitMQ.Client;
@@ -151,15 +152,20 @@ namespace EsbServices
 
         /// <summary>
         /// The recorded active provider of a service while its control queue is still on the
-        /// broker, else null.
+        /// broker, else null. A provider rebuilds its channels when its own "active" update reaches
+        /// it, so it counts as gone only when its queue stays away for two seconds.
         /// </summary>
         private string LiveActiveProvider(string serviceId)
         {
             if (activeProviders.TryGetValue(serviceId, out string providerId))
             {
-                if (QueueExists(providerId + "_controlQ"))
+                for (int tries = 0; tries < 20; tries++)
                 {
-                    return providerId;
+                    if (QueueExists(providerId + "_controlQ"))
+                    {
+                        return providerId;
+                    }
+                    Thread.Sleep(100);
                 }
                 activeProviders.Remove(serviceId);
             }
