@@ -2,27 +2,21 @@ using MelreLio.EnumPattern;
 
 namespace MelreLio.ESB
 {
-    // Attribute labelling the different types of bus message.
-    public class MessageTypeAttr : EnumAttr
+    /// <summary>
+    /// The labels are the strings used for message types, so changing one breaks interoperation
+    /// with peers.
+    /// </summary>
+    public enum MessageType
     {
-        public string Label { get; set; }
-    }
-
-    public class MessageTypeLookup
-    {
-        /// <summary>
-        /// Matches on the attribute Label; an unknown or null label returns MessageType.Status
-        /// rather than failing.
-        /// </summary>
-        public static MessageType FromString(string lab)
-        {
-            foreach (MessageType at in System.Enum.GetValues(typeof(MessageType)))
-            {
-                if (((MessageTypeAttr)at.GetAttr()).Label == lab)
-                    return at;
-            }
-
-            return(MessageType.Status);
-        }
+        [MessageTypeAttr(Label = "status")]
+        Status,
+        [MessageTypeAttr(Label = "control")]
+        Control,
+        [MessageTypeAttr(Label = "controlReply")]
+        ControlReply,
+        [MessageTypeAttr(Label = "system")]
+        System,
+        [MessageTypeAttr(Label = "systemReply")]
+        SystemReply
     }
 }
