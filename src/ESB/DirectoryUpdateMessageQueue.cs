@@ -9,12 +9,12 @@ namespace MelreLio.ESB
     /// </summary>
     internal class DirectoryUpdateMessageQueue : IntervalThread
     {
-        private DirectoryUpdateProcessor dup;
+        private DirectoryUpdateProcessor directoryUpdateProcessor;
         private BlockingCollection<EsbMessage> directoryUpdateChangeQueue;
 
-        public DirectoryUpdateMessageQueue(DirectoryUpdateProcessor dup) : base("directoryUpdateChangeQueue")
+        public DirectoryUpdateMessageQueue(DirectoryUpdateProcessor directoryUpdateProcessor) : base("directoryUpdateChangeQueue")
         {
-            this.dup = dup;
+            this.directoryUpdateProcessor = directoryUpdateProcessor;
             this.directoryUpdateChangeQueue = new BlockingCollection<EsbMessage>();
             SetInterval(0);
             // Starts in the constructor, so messages passed to process are handled from creation
@@ -32,7 +32,7 @@ namespace MelreLio.ESB
             // The two-second timeout keeps the zero-interval loop from spinning while idle.
             if (directoryUpdateChangeQueue.TryTake(out EsbMessage message, 2000))
             {
-                dup.ProcessDirectoryUpdate(message);
+                directoryUpdateProcessor.ProcessDirectoryUpdate(message);
             }
         }
     }

@@ -41,13 +41,13 @@ namespace MelreLio.ESB
         {
             if (jp != null)
             {
-                MessageType msgId = MessageTypeLookup.FromString(jp.GetString("messageType"));
+                MessageType messageType = MessageTypeLookup.FromString(jp.GetString("messageType"));
                 long seq = jp.GetLong("sequenceNumber");
                 DateTime dt = TimeFunctions.FromIso(jp.GetString("timestamp"));
                 string name = jp.GetString("messageName");
                 string from = jp.GetString("from");
                 JsonObject parms = jp.GetObject("params");
-                return new EsbMessage(from, msgId, dt, seq, name, parms);
+                return new EsbMessage(from, messageType, dt, seq, name, parms);
             }
             else return null;
         }

@@ -1159,11 +1159,11 @@ namespace MelreLio.ESB
         /// Empties the queue on the broker by pulling messages with auto-acknowledge until none
         /// remain.
         /// </summary>
-        private void ClearQueue(IModel clearme, string queue)
+        private void ClearQueue(IModel channel, string queue)
         {
-            if (clearme != null)
+            if (channel != null)
             {
-                while (clearme.BasicGet(queue, autoAck: true) != null)
+                while (channel.BasicGet(queue, autoAck: true) != null)
                 {
 
                 }

@@ -83,18 +83,18 @@ namespace MelreLio.Threads
         
         public List<string> GetStats()
         {
-            var sb = new List<string>();
+            var stats = new List<string>();
             string format = "{0,-60} {1,-40} {2,-20}, {3}";
-            sb.Add(string.Format(format, "Thread", "Interval State", "Thread state", "Interval Loops/min"));
+            stats.Add(string.Format(format, "Thread", "Interval State", "Thread state", "Interval Loops/min"));
             lock (this)
             {
 
                 foreach (ThreadInfo info in threadInfoList.Values)
                 {
-                    sb.Add(string.Format(format, info.Name, info.State, info.threadState, info.LoopsPerMinute));
+                    stats.Add(string.Format(format, info.Name, info.State, info.threadState, info.LoopsPerMinute));
                 }
             }
-            return sb;
+            return stats;
         }
 
         public void LogThreadStats()

@@ -38,12 +38,12 @@ namespace MelreLio.Time
         public static BDateTime UtcNow(FrameRate frameRate)
         {
             DateTime utcnow = DateTime.UtcNow;
-            double framerate = frameRate.GetAttr().FPS;
+            double fps = frameRate.GetAttr().FPS;
             var tod = utcnow.TimeOfDay;
 
             // Counts real frames since midnight, so for drop-frame rates the result is a frame
             // count, not timecode digits; at 25 fps, 10:00:00 gives 900000.
-            int frame = Convert.ToInt32(Math.Round(tod.TotalSeconds * framerate));
+            int frame = Convert.ToInt32(Math.Round(tod.TotalSeconds * fps));
 
             return new BDateTime(utcnow.Date, frame, frameRate);
         }

@@ -10,11 +10,11 @@ namespace MelreLio.Time
         /// </summary>
         public static BDuration TimeZoneOffset(FrameRate fr, string timeZone)
         {
-            TimeZoneInfo timeZoneInfo2 = TimeZoneInfo.FindSystemTimeZoneById(timeZone);
+            TimeZoneInfo timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZone);
 
             // Offset is taken for the current instant, so it reflects daylight saving as of now,
             // not of any stored date.
-            return new BDuration(timeZoneInfo2.GetUtcOffset(DateTimeOffset.UtcNow).TotalSeconds, fr);
+            return new BDuration(timeZoneInfo.GetUtcOffset(DateTimeOffset.UtcNow).TotalSeconds, fr);
         }
 
 

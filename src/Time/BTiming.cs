@@ -53,39 +53,39 @@ namespace MelreLio.Time
 
         protected static int DecodeTcComponents(int hh, int mm, int ss, int ff, FrameRate frameRate, bool fodMode)
         {
-            int toalFrames = 0;
+            int totalFrames = 0;
             switch (frameRate)
             {
                 case FrameRate.NDF25:
                     // Wraps at 24 hours: 25 x 86400 = 2160000.
-                    toalFrames = (ff + ss * 25 + mm * 25 * 60 + hh * 25 * 60 * 60) % 2160000;
+                    totalFrames = (ff + ss * 25 + mm * 25 * 60 + hh * 25 * 60 * 60) % 2160000;
                     break;
                 case FrameRate.NDF24:
-                    toalFrames = (ff + ss * 24 + mm * 24 * 60 + hh * 24 * 60 * 60) % 2073600;
+                    totalFrames = (ff + ss * 24 + mm * 24 * 60 + hh * 24 * 60 * 60) % 2073600;
                     break;
                 case FrameRate.NDF50:
-                    toalFrames = (ff + ss * 50 + mm * 50 * 60 + hh * 50 * 60 * 60) % 4320000;
+                    totalFrames = (ff + ss * 50 + mm * 50 * 60 + hh * 50 * 60 * 60) % 4320000;
                     break;
                 case FrameRate.DF30:
                     if (fodMode)
                     {
                         // Drop-frame: two frame numbers dropped each minute except every tenth;
                         // e.g. 00:10:00;00 gives 18000 - 2 x (10 - 1) = 17982.
-                        toalFrames = 108000 * hh + 1800 * mm + 30 * ss + ff - 2 * (60 * hh + mm - (60 * hh + mm) / 10);
+                        totalFrames = 108000 * hh + 1800 * mm + 30 * ss + ff - 2 * (60 * hh + mm - (60 * hh + mm) / 10);
                     }
                     else
                     {
-                        toalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
+                        totalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
                     }
                     break;
                 case FrameRate.DF24:
                     if (fodMode)
                     {
-                        toalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
+                        totalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
                     }
                     else
                     {
-                        toalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
+                        totalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
                     }
                     break;
                 case FrameRate.DF60:
@@ -93,15 +93,15 @@ namespace MelreLio.Time
                     {
                         // Same drop-frame rule at 60 fps, four numbers per minute; 10 minutes
                         // gives 36000 - 4 x 9 = 35964.
-                        toalFrames = 216000 * hh + 3600 * mm + 60 * ss + ff - 4 * (60 * hh + mm - (60 * hh + mm) / 10);
+                        totalFrames = 216000 * hh + 3600 * mm + 60 * ss + ff - 4 * (60 * hh + mm - (60 * hh + mm) / 10);
                     }
                     else
                     {
-                        toalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
+                        totalFrames = NonFodDecode(hh, mm, ss, ff, frameRate);
                     }
                     break;
             }
-            return toalFrames;
+            return totalFrames;
         }
 
         private static int NonFodDecode(int hh, int mm, int ss, int ff, FrameRate frameRate)

@@ -105,7 +105,7 @@ namespace MelreLio.CLI.Commands
                             {
                                 newLogMask |= attr.Value;
                             }
-                            LogLevel(result, logLevel, newLogMask);
+                            ListLevel(result, logLevel, newLogMask);
                         }
                         Log.SetLogMask(newLogMask);
                     }
@@ -128,7 +128,7 @@ namespace MelreLio.CLI.Commands
                         newLogMask |= attr.Value;
                     }
                     Log.SetLogMask(newLogMask);
-                    LogLevel(result, logLevel, newLogMask);
+                    ListLevel(result, logLevel, newLogMask);
                 }
                 else
                 {
@@ -167,14 +167,14 @@ namespace MelreLio.CLI.Commands
 
             foreach (Logging.LogLevel val in Enum.GetValues(typeof(Logging.LogLevel)))
             {
-                LogLevel(result, val, levelMask);
+                ListLevel(result, val, levelMask);
             }
         }
 
         /// <summary>
         /// Prints, for example, "ESB True" when bit 512 is set in the mask.
         /// </summary>
-        private void LogLevel(List<string> result, Logging.LogLevel l, int mask)
+        private void ListLevel(List<string> result, Logging.LogLevel l, int mask)
         {
             var attr = (LogLevelAttr)l.GetAttr();
             result.Add(string.Format("{0} {1}", attr.Label.ToUpper(), attr.LogIt(mask)));

@@ -14,11 +14,10 @@ namespace MelreLio.CLI.Commands
             List<string> result = new List<string>();
             using (Process proc = Process.GetCurrentProcess())
             {
-                // This holds 1048576, bytes per MB, despite the name. For example, 209715200 bytes
-                // shows as 200 MB.
-                int KB = 1024 * 1024;
+                // Bytes per MB; for example, 209715200 bytes shows as 200 MB.
+                int MB = 1024 * 1024;
 
-                result.Add("Used Memory: " + ( proc.PrivateMemorySize64 / KB ) + " MB");
+                result.Add("Used Memory: " + ( proc.PrivateMemorySize64 / MB ) + " MB");
             }
 
             return result;
