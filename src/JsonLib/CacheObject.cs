@@ -39,7 +39,7 @@ namespace MelreLio.JsonLib
                 }
                 else
                 {
-                    sb.Append((char)'{');
+                    sb.Append('{');
                     depth++;
                 }
                 state = State.ObjectLevel;

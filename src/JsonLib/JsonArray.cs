@@ -73,12 +73,12 @@ namespace MelreLio.JsonLib
                         // For nested arrays, objects and strings the delimiter arrives on the next
                         // call, which the READY child returns; either way the element is stored
                         // exactly once.
-                        if (chrLeftAfterJson == (int)']')
+                        if (chrLeftAfterJson == ']')
                         {
                             if (value != null) { array.Add(value); }
                             state = State.READY;
                         }
-                        else if (chrLeftAfterJson == (int)',')
+                        else if (chrLeftAfterJson == ',')
                         { if (value != null) { array.Add(value); } value = null; state = State.VALUE; }
                     }
                     break;

@@ -283,7 +283,7 @@ namespace MelreLio.JsonLib
         public bool IsNull(string key)
         { 
             ParseCache(); 
-            return ((JsonValue)fields[key]) is JsonNull; 
+            return fields[key] is JsonNull; 
         }
     
         public JsonValue GetByKey(string key)
@@ -335,7 +335,7 @@ namespace MelreLio.JsonLib
             int ret = 0;
             if (fields.ContainsKey(key))
             {
-                JsonValue jv = ((JsonValue)fields[key]);
+                JsonValue jv = fields[key];
                 if (jv is JsonNumber)
                 { ret = ((JsonNumber)jv).IntValue(); }
             }
@@ -550,7 +550,7 @@ namespace MelreLio.JsonLib
         {
     	    ParseCache();
             List<JsonValue> ret;
-            JsonValue jv = (JsonValue) fields[key];
+            JsonValue jv = fields[key];
             if (jv is JsonArray)
             {
                 ret = ((JsonArray)jv).GetAsValueArray();
@@ -818,14 +818,14 @@ namespace MelreLio.JsonLib
                             if (value != null)
                             {
                                 int chrLeftAfterJson = value.AddChar(c);
-                                if (chrLeftAfterJson == (int)'}')
+                                if (chrLeftAfterJson == '}')
                                 {
                                     // Entries with an empty key are dropped.
                                     if (key != "" && value != null)
                                     { fields[key] = value; }
                                     state = State.READY;
                                 }
-                                else if (chrLeftAfterJson == (int)',')
+                                else if (chrLeftAfterJson == ',')
                                 {
                                     if (key != "" && value != null)
                                     { fields[key] = value; }

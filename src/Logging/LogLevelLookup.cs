@@ -12,7 +12,7 @@ namespace MelreLio.Logging
             {
                 // Matches the exact label, or the upper-cased label against an input that is
                 // already upper case; lower-case input only matches lower-case labels.
-                if ((((LogLevelAttr)value.GetAttr()).Label == lab) || (((LogLevelAttr)value.GetAttr()).Label.ToUpper() == lab))
+                if ((value.GetAttr().Label == lab) || (value.GetAttr().Label.ToUpper() == lab))
                 {
                     return value;
                 }

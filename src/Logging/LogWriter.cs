@@ -79,7 +79,7 @@ namespace MelreLio.Logging
             StringBuilder sb = new StringBuilder(1024);
             sb.Append(TimeFunctions.GetNowAsIsoMs());
             sb.Append(" ");
-            sb.Append(((LogLevelAttr)lev.GetAttr()).Label);
+            sb.Append(lev.GetAttr().Label);
             sb.Append(":");
             sb.Append(message);
             Console.Error.WriteLine(sb.ToString());

@@ -63,7 +63,7 @@ namespace MelreLio.MediaInformation
             jo.AddString("wrapper", Wrapper);
             // Writes the enum's label rather than its number so the JSON stays readable and
             // FromString can map it back.
-            jo.AddString("frameRate", ((FrameRateAttr) FrameRate.GetAttr()).Label);
+            jo.AddString("frameRate", FrameRate.GetAttr().Label);
             jo.AddObject("duration", Duration.ToJson());
             jo.AddObject("inTimecode", InCode.ToJson());
             jo.AddObject("videoTrack", VideoTrack.ToJson());

@@ -92,7 +92,7 @@ namespace MelreLio.CLI.Commands
                         foreach (var level in logLevels)
                         {
                             Logging.LogLevel logLevel = LogLevelLookup.FromString(level);
-                            var attr = (LogLevelAttr)logLevel.GetAttr();
+                            var attr = logLevel.GetAttr();
                             // Bits are changed only when they differ from the target, so XOR
                             // always clears and never sets. Bits are collected in a copy and
                             // applied once at the end. For example, a mask of 5 with "-l INFO -s
@@ -118,7 +118,7 @@ namespace MelreLio.CLI.Commands
                 {
                     // With no -s, one level toggles. For example, mask 1 with DEBUG gives 9.
                     var logLevel = LogLevelLookup.FromString(logLevels[0]);
-                    var attr = (LogLevelAttr)logLevel.GetAttr();
+                    var attr = logLevel.GetAttr();
                     if (attr.LogIt(newLogMask))
                     {
                         newLogMask ^= attr.Value;
@@ -176,7 +176,7 @@ namespace MelreLio.CLI.Commands
         /// </summary>
         private void ListLevel(List<string> result, Logging.LogLevel l, int mask)
         {
-            var attr = (LogLevelAttr)l.GetAttr();
+            var attr = l.GetAttr();
             result.Add(string.Format("{0} {1}", attr.Label.ToUpper(), attr.LogIt(mask)));
         }
     }
