@@ -18,7 +18,7 @@ namespace MelreLio.CLI
         /// </summary>
         public void addParam(string key, string value)
         {
-            cliParams.Add(key.Trim().Trim().Replace("-", ""), value.Trim());
+            cliParams.Add(key.Trim().Replace("-", ""), value.Trim());
         }
 
         public string GetStringParamDefault(string key, string def = "")
@@ -92,8 +92,7 @@ namespace MelreLio.CLI
 
             foreach (var val in s.Split(','))
             {
-                string sv = val.Trim();
-                ls.Add(sv);
+                ls.Add(val.Trim());
             }
 
             return ls;
@@ -111,8 +110,7 @@ namespace MelreLio.CLI
             {
                 try
                 {
-                    int i = int.Parse(s);
-                    li.Add(i);
+                    li.Add(int.Parse(s));
                 }
                 catch (Exception)
                 { }

@@ -82,7 +82,7 @@ namespace MelreLio.CLI
         {
             List<string> result = null;
 
-            string[] splitInput = inp.Split(Char.Parse(" "));
+            string[] splitInput = inp.Split(' ');
             CliParams cliParams = new CliParams();
 
             if (splitInput.Length > 0)

@@ -133,9 +133,7 @@ namespace MelreLio.ESB
             JsonObject parameters = new JsonObject();
             parameters.AddString("status", "ok");
 
-            EsbMessage reply = MakeControlReply(from, incoming, parameters);
-
-            return reply;
+            return MakeControlReply(from, incoming, parameters);
         }
 
         public static EsbMessage MakeControlReplyNak(string from, EsbMessage incoming, string reason)
@@ -144,9 +142,7 @@ namespace MelreLio.ESB
             parameters.AddString("status", "error");
             parameters.AddString("reason", reason);
 
-            EsbMessage reply = MakeControlReply(from, incoming, parameters);
-
-            return reply;
+            return MakeControlReply(from, incoming, parameters);
         }
 
         public static EsbMessage MakeSystemMessage(string from, string messageName, JsonObject parameters)
@@ -296,8 +292,7 @@ namespace MelreLio.ESB
 
         public byte[] GetBytes()
         {
-            string temp = GetAsJsonString();
-            return System.Text.Encoding.UTF8.GetBytes(temp);
+            return System.Text.Encoding.UTF8.GetBytes(GetAsJsonString());
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace MelreLio.ESB
 
         public Configuration GetConfig()
         {
-            Configuration config = null;;
+            Configuration config = null;
 
             lock(this)
             {

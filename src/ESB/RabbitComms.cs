@@ -1233,8 +1233,6 @@ namespace MelreLio.ESB
         // used by provider channel
         private bool DoPublish(string exchangeName, IModel dc, EsbMessage toSend, string messageType)
         {
-            bool ret = false;
-
             string corrId = Guid.NewGuid().ToString();
 
             var properties = new Dictionary<string, object>();
@@ -1254,9 +1252,7 @@ namespace MelreLio.ESB
 
             dc.BasicPublish(exchangeName, messageType, basicProperties, encoded);
 
-            ret = true;
-
-            return ret;
+            return true;
         }
 
         // received on system channel

@@ -126,7 +126,7 @@ namespace MelreLio.FileOperations
             StringBuilder sb = new StringBuilder(512);
             foreach (string? pathBit in paths)
             {
-                sb.Append(@"" + Path.DirectorySeparatorChar);
+                sb.Append(Path.DirectorySeparatorChar);
                 sb.Append(pathBit);
             }
 
@@ -140,15 +140,12 @@ namespace MelreLio.FileOperations
 
         public static string GetPath(string filePath)
         {
-            string? r = Path.GetDirectoryName(filePath);
-            return r;
+            return Path.GetDirectoryName(filePath);
         }
 
         public static string GetFileName(string filePath)
         {
-            string r = Path.GetFileName(filePath);
-
-            return r;
+            return Path.GetFileName(filePath);
         }
 
         /// <summary>
@@ -238,8 +235,7 @@ namespace MelreLio.FileOperations
 
             File.Delete(filePath);
 
-            bool ok = File.Exists(zippath);
-            return ok;
+            return File.Exists(zippath);
         }
     }
 }

@@ -85,8 +85,7 @@ namespace MelreLio.JsonLib
 
             // A \uXXXX escape, tried after the others so an escaped backslash is taken first.
             var regex = new Regex(String.Join("|", dict.Keys.Select (k => Regex.Escape(k))) + @"|\\u[0-9a-fA-F]{4}");
-            string outp = regex.Replace(inp, m => m.Value.Length == 6 ? ((char)Convert.ToInt32(m.Value.Substring(2), 16)).ToString() : dict[m.Value]);
-            return outp;
+            return regex.Replace(inp, m => m.Value.Length == 6 ? ((char)Convert.ToInt32(m.Value.Substring(2), 16)).ToString() : dict[m.Value]);
         }
 
         string EscapeString(string inp)
@@ -99,8 +98,7 @@ namespace MelreLio.JsonLib
             dict.Add("\t" , "\\t" );
 
             var regex = new Regex(String.Join("|", dict.Keys.Select(k => Regex.Escape(k))));
-            string outp = regex.Replace(inp, m => dict[m.Value]);
-            return outp;
+            return regex.Replace(inp, m => dict[m.Value]);
         }
 
         public override String ToString()

@@ -90,7 +90,7 @@ namespace MelreLio.MediaInformation
                                 string bitsString = mediaInfo.Get(StreamKind.Audio, i, "BitDepth", InfoKind.Text, InfoKind.Name);
                                 if (bitsString.Length > 0)
                                 {
-                                    bits = int.Parse(mediaInfo.Get(StreamKind.Audio, i, "BitDepth", InfoKind.Text, InfoKind.Name));
+                                    bits = int.Parse(bitsString);
                                 }
 
                                 int channels = int.Parse(mediaInfo.Get(StreamKind.Audio, i, "Channel(s)", InfoKind.Text, InfoKind.Name));
