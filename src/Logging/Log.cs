@@ -106,19 +106,19 @@ namespace MelreLio.Logging
         /// <returns></returns>
         public static int GetFullLogMask()
         {
-            // Sets bits 1 through 1024, which gives 2047.
+            // Sets the bits of ERROR through LARGELOG, which gives 2047.
             int mask = 0;
-            mask = mask | 1;
-            mask = mask | 2;
-            mask = mask | 4;
-            mask = mask | 8;
-            mask = mask | 16;
-            mask = mask | 32;
-            mask = mask | 64;
-            mask = mask | 128;
-            mask = mask | 256;
-            mask = mask | 512;
-            mask = mask | 1024;
+            mask = mask | (int)LogLevel.ERROR;
+            mask = mask | (int)LogLevel.WARN;
+            mask = mask | (int)LogLevel.INFO;
+            mask = mask | (int)LogLevel.DEBUG;
+            mask = mask | (int)LogLevel.TRACE;
+            mask = mask | (int)LogLevel.API;
+            mask = mask | (int)LogLevel.STATUS;
+            mask = mask | (int)LogLevel.SCRIPT;
+            mask = mask | (int)LogLevel.NETWORK;
+            mask = mask | (int)LogLevel.ESB;
+            mask = mask | (int)LogLevel.LARGELOG;
             return mask;
         }
 
@@ -193,8 +193,7 @@ namespace MelreLio.Logging
         /// </summary>
         public static void LogScript(string message, string id, params object[] objects)
         {
-            string str = "[" + id + "] " + message;
-            GetLogWriter().Log(LogLevel.SCRIPT, str, objects);
+            GetLogWriter().Log(LogLevel.SCRIPT, "[" + id + "] " + message, objects);
         }
 
         public static void CloseLog()
