@@ -246,7 +246,7 @@ namespace MelreLio.ESB
 
         #endregion
 
-        // Log the login dtails for debugging purposes
+        // Log the login details for debugging purposes
         public JsonObject AsJson()
         {
             JsonObject j = new JsonObject();

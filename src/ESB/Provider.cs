@@ -205,8 +205,8 @@ namespace MelreLio.ESB
                     rabbit.SetConfigName(providerId);
                     rabbit.SetCurrentConfigVersion(config.GetVersion());
 
-                    // It is risky colling ConfigUpdated before returning here because
-                    // that done elseisewhere by the *caller* of this function, and not returning
+                    // It is risky calling ConfigUpdated before returning here because
+                    // that is done elsewhere by the *caller* of this function, and not returning
                     // the Config to the caller runs the risk that bad things could happen.
                     messageLoggingBigDataService = config.GetConfigData().GetStringDefault("messageLoggingBigDataService", "");
                 }

@@ -53,7 +53,7 @@ namespace MelreLio.FileOperations
             bool ok = false;
             try
             {
-                // Insure directories are there
+                // Ensure directories are there
                 string directoryName = new FileInfo(to).DirectoryName;
                 Directory.CreateDirectory(directoryName);
 

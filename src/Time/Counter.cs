@@ -8,7 +8,7 @@ namespace MelreLio.Time
  
 
     /**
-     * counter that started at referance and counts in some way to 0
+     * counter that started at reference and counts in some way to 0
      */
     internal class Counter
     {
